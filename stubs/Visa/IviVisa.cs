@@ -24,7 +24,6 @@ namespace Ivi.Visa {
     /// </summary>
     [Flags]
     public enum StatusByteFlags : byte {
-        None = 0,
         /// <summary>Bit 5: a bit of the event status register is set.</summary>
         EventStatus = 32,
         /// <summary>Bit 6: the device requests service.</summary>
