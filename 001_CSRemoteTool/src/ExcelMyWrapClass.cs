@@ -755,8 +755,6 @@ namespace CS_RemoteTool
 							"Add", BindingFlags.InvokeMethod,
 							null, objMySheets,
 							new object[4] { Type.Missing, objSheet, 1, Type.Missing });
-
-						Marshal.ReleaseComObject(objSheet);
 					}
 					catch (Exception)
 					{
