@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using Instrument;
 using IVIConnectClassLib;
 using Xunit;
@@ -54,7 +56,7 @@ namespace Tests {
             string sent = Path.GetTempFileName();
             string received = Path.GetTempFileName();
             try {
-                File.WriteAllText(sent, "line 1\r\nµ 2\n");
+                File.WriteAllBytes(sent, new byte[] { 0xEF, 0xBB, 0xBF, (byte)'a', 0xC2, 0xB5, 0x0D, 0x0A, 0xFF, 0x00 });
                 Assert.True(connect.connectSession(resource, true));
                 foreach (int size in new[] { 8, 9 }) {
                     connect.preambleSize = size;
@@ -90,11 +92,18 @@ namespace Tests {
 
         [Fact]
         public void OperationCompleteRequestsService() {
-            Assert.True(connect.connectSession(resource, true));
-            Assert.Equal(0, connect.writeAction("*OPC"));
-            Assert.True(connect.WaitSRQ(5000));
-            Assert.Equal(96, connect.GetSTB() & 96);
-            Assert.False(connect.WaitSRQ(200));
+            // Opened and waited on from a Windows Forms UI thread, as the library's callers do.
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try {
+                Assert.True(connect.connectSession(resource, true));
+                Assert.Equal(0, connect.writeAction("*OPC"));
+                Assert.True(connect.WaitSRQ(5000));
+                Assert.Equal(96, connect.GetSTB() & 96);
+                Assert.False(connect.WaitSRQ(200));
+            } finally {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
     }
 }

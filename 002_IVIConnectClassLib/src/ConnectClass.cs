@@ -117,9 +117,9 @@ namespace IVIConnectClassLib {
                 Session = (MessageBasedSession)(new NationalInstruments.Visa.ResourceManager().Open(ResourceString));
                 // Reads and writes wait up to 120 s before throwing a VisaException.
                 Session.TimeoutMilliseconds = 120000;
-                // ServiceRequest callbacks are marshalled to the synchronization context of the
-                // thread that opened the session.
-                Session.SynchronizeCallbacks = true;
+                // ServiceRequest callbacks run on a VISA thread, not through the synchronization
+                // context of the thread that opened the session, so WaitSRQ can block that thread.
+                Session.SynchronizeCallbacks = false;
                 Session.ServiceRequest += Session_ServiceRequest;
                 ret = true;
             } catch (InvalidCastException) {
@@ -247,7 +247,7 @@ namespace IVIConnectClassLib {
                 int tmp = 0;
                 byte[] read_data = null;
                 ret = readbytesAction_Sub(preamble, out read_data, out tmp);
-                if (ret >= 0) {
+                if (ret == 0) {
                     // A declared length that differs from the bytes received returns 1, but the
                     // file is still written with what arrived.
                     if (preamble && tmp != read_data.Length) {
@@ -293,14 +293,13 @@ namespace IVIConnectClassLib {
             } else {
                 wdat += " #8" + datasize.ToString("00000000");
             }
-            using (var file = new StreamReader(filename, Encoding.GetEncoding("UTF-8"))) {
-                try {
-                    wdat += file.ReadToEnd();
-                    Session.RawIO.Write(wdat);
-                } catch (Exception ex) {
-                    ret = -1;
-                    MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+            try {
+                // The file goes as raw bytes, so its length is the declared block length.
+                byte[] data = Encoding.ASCII.GetBytes(wdat).Concat(File.ReadAllBytes(filename)).ToArray();
+                Session.RawIO.Write(data, 0, data.Length);
+            } catch (Exception ex) {
+                ret = -1;
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             return ret;
         }
