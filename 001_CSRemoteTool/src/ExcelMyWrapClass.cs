@@ -54,7 +54,14 @@ namespace CS_RemoteTool
 		/// </summary>
 		~ExcelMyWrapClass()
 		{
-			Dispose();
+			try
+			{
+				Dispose();
+			}
+			catch
+			{
+				// Excel may already be closed; an exception must not leave the finalizer thread.
+			}
 		}
 
 		/// <summary>
@@ -78,12 +85,12 @@ namespace CS_RemoteTool
 			}
 			else
 			{
-				// The Version property is a string such as "16.0", which parses to 16.0. A missing
-				// Excel registration returns -1 above.
+				// The Version property is a string such as "16.0", which parses to 16.0 in any
+				// locale. A missing Excel registration returns -1 above.
 				ret = Decimal.Parse(obj.GetType().InvokeMember(
 					"Version",
 					BindingFlags.GetProperty,
-					null, obj, null).ToString());
+					null, obj, null).ToString(), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			Marshal.ReleaseComObject(obj); // Explicit release of COM object
 			return ret;
@@ -208,7 +215,8 @@ namespace CS_RemoteTool
 						}
 
 						// Leaves the retry loop once the workbook and its Worksheets are both
-						// held.
+						// held, as a success even after a failed first pass.
+						ret = 0;
 						break;
 					}
 					catch
@@ -357,12 +365,16 @@ namespace CS_RemoteTool
 									"Rows",
 									BindingFlags.GetProperty,
 									null, objUsedRange, null);
-                        // This counts rows of UsedRange only, and it is the last row
-                        // SearchCell_atColumn searches.
+						// UsedRange can begin below row 1, so its first row plus its row count less
+						// one is its last row, the last row SearchCell_atColumn searches.
                         MaxRowCount = (int)objRows.GetType().InvokeMember(
 									"Count",
 									BindingFlags.GetProperty,
 									null, objRows, null);
+						MaxRowCount += (int)objUsedRange.GetType().InvokeMember(
+									"Row",
+									BindingFlags.GetProperty,
+									null, objUsedRange, null) - 1;
 					}
 					catch
 					{
@@ -430,7 +442,7 @@ namespace CS_RemoteTool
 			object objSearch = null;
 			string first = col_str + "1";
 			// Relies on KeepSelectedSheet having set MaxRowCount. ReleaseSelectedSheet resets it
-			// to 0. With 40 used rows and column "B" the range is "B1" to "B40".
+			// to 0. With used rows ending at row 40 and column "B" the range is "B1" to "B40".
 			string last = col_str + MaxRowCount.ToString();
 			object[] parameters;
 			try
@@ -460,11 +472,11 @@ namespace CS_RemoteTool
 					if (objSearch != null)
 					{
 						// Selecting the match makes it the ActiveCell read by GetSelectionCell.
-						// The value Select returns is released at once.
-						Marshal.ReleaseComObject(objSearch.GetType().InvokeMember(
+						// Select returns a boolean, not a COM object, so nothing is released.
+						objSearch.GetType().InvokeMember(
 									"Select",
 									BindingFlags.InvokeMethod,
-									null, objSearch, null));
+									null, objSearch, null);
 						ret = 1;
 					}
 				}
@@ -902,10 +914,13 @@ namespace CS_RemoteTool
 			{
 				try
 				{
-					// Close runs without arguments and no save is attempted here. The finally
-					// still releases the workbook if Close throws.
+					// Close runs without arguments and no save is attempted here. A workbook
+					// already closed in Excel throws; it is still released, and so is the rest.
 					objMyBook.GetType().InvokeMember(
 						  "Close", BindingFlags.InvokeMethod, null, objMyBook, null);
+				}
+				catch
+				{
 				}
 				finally
 				{
