@@ -11,7 +11,7 @@ namespace IVIConnectClassLib {
         //---Definition of the constructor and destructor---
         public System.Threading.ManualResetEvent acq_done_evt;
         private NationalInstruments.Visa.MessageBasedSession Session;
-        private bool displised;
+        private bool disposed;
         /// <summary>
         /// Number of length digits after "#n" in a block header. writeData_fromFile handles 8 and
         /// 9.
@@ -23,7 +23,7 @@ namespace IVIConnectClassLib {
         private Int64 defaultBufferSize = 1048576;
 
         public ConnectClass() {
-            displised = false;
+            disposed = false;
             acq_done_evt = new System.Threading.ManualResetEvent(false);
         }
 
@@ -34,11 +34,11 @@ namespace IVIConnectClassLib {
         protected virtual void Dispose(bool disposing) {
             // The flag makes repeated Dispose calls do nothing. The finalizer path touches no
             // managed objects.
-            if ((!(displised))) {
-                displised = true;
+            if (!disposed) {
+                disposed = true;
                 if (disposing) {
                     acq_done_evt.Close();
-                    if ((Session != null)) {
+                    if (Session != null) {
                         Session.Dispose();
                         Session = null;
                     }
@@ -71,12 +71,12 @@ namespace IVIConnectClassLib {
             if (status) {
                 ret = openSession(ResourceString, msg_visible);
                 if (!ret) {
-                    if ((Session != null)) {
+                    if (Session != null) {
                         Session.Dispose();
                         Session = null;
                     }
                 } else {
-                    if ((Session != null)) {
+                    if (Session != null) {
                         bool err = false;
                         if (Is488Dot2Available) {
                             // Asks a 488.2 device for its event status register to prove it
@@ -101,7 +101,7 @@ namespace IVIConnectClassLib {
                     }
                 }
             } else {
-                if ((Session != null)) {
+                if (Session != null) {
                     Session.Dispose();
                     Session = null;
                 }
@@ -167,8 +167,7 @@ namespace IVIConnectClassLib {
         public Int32 writeAction(string wrt) {
             Int32 ret = 0;
             try {
-                string str = ReplaceCommonEscapeSequences(wrt);
-                Session.RawIO.Write(str);
+                Session.RawIO.Write(ReplaceCommonEscapeSequences(wrt));
             } catch (System.Exception ex) {
                 ret = -1;
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -204,8 +203,8 @@ namespace IVIConnectClassLib {
         }
 
         public int readbyteDataAction(bool preamble, out byte[] read_data) {
-            int dluma = 0;
-            return readbytesAction_Sub(preamble, out read_data, out dluma);
+            int datasize = 0;
+            return readbytesAction_Sub(preamble, out read_data, out datasize);
         }
 
         public int readbytesAction_Sub(bool preamble, out byte[] read_data, out int read_preamble_size) {
@@ -213,23 +212,23 @@ namespace IVIConnectClassLib {
             read_data = null;
             read_preamble_size = 0;
             try {
-                int dluma = 0;
+                int datasize = 0;
                 if (preamble) {
                     // Reads the block header "#" plus one digit plus preambleSize length digits,
                     // then drops the first two characters. With preambleSize 8, "#800001024" gives
                     // 1024. This only parses if the instrument's header digit matches
                     // preambleSize.
-                    dluma = Int32.Parse(Session.RawIO.ReadString(preambleSize + 2).Substring(2));
-                    read_preamble_size = dluma;
+                    datasize = Int32.Parse(Session.RawIO.ReadString(preambleSize + 2).Substring(2));
+                    read_preamble_size = datasize;
                 }
                 byte[] read_data_all = Session.RawIO.Read(defaultBufferSize);
                 // With no header, or when fewer bytes arrived than the header declared, everything
                 // read is kept. Otherwise Take cuts anything after the declared length, such as a
                 // trailing terminator.
-                if (!preamble || (read_data_all.Length < dluma)) {
-                    dluma = read_data_all.Length;
+                if (!preamble || (read_data_all.Length < datasize)) {
+                    datasize = read_data_all.Length;
                 }
-                read_data = Enumerable.ToArray(Enumerable.Take(read_data_all, dluma));
+                read_data = Enumerable.ToArray(Enumerable.Take(read_data_all, datasize));
             } catch (Ivi.Visa.VisaException) {
                 // A VISA error such as a read timeout returns 1 without a message box. Any other
                 // exception returns -1 and shows one.
@@ -244,13 +243,13 @@ namespace IVIConnectClassLib {
         public int readData_toFile(string filename, bool preamble) {
             int ret = 0;
             try {
-                int tmp = 0;
+                int datasize = 0;
                 byte[] read_data = null;
-                ret = readbytesAction_Sub(preamble, out read_data, out tmp);
+                ret = readbytesAction_Sub(preamble, out read_data, out datasize);
                 if (ret == 0) {
                     // A declared length that differs from the bytes received returns 1, but the
                     // file is still written with what arrived.
-                    if (preamble && tmp != read_data.Length) {
+                    if (preamble && datasize != read_data.Length) {
                         ret = 1;
                     }
                     File.WriteAllBytes(filename, read_data);
