@@ -165,7 +165,6 @@ namespace CS_RemoteTool
 				}
 				try
 				{
-					Object objParam = null;
 					objMyBooks = objMyExlApp.GetType().InvokeMember(
 						"Workbooks",
 						BindingFlags.GetProperty,
@@ -180,11 +179,10 @@ namespace CS_RemoteTool
 							//
 							if (File.Exists(filename))
 							{
-								objParam = filename;
 								objMyBook = objMyBooks.GetType().InvokeMember(
 									"Open",
 									BindingFlags.InvokeMethod,
-									null, objMyBooks, new object[1] { objParam });
+									null, objMyBooks, new object[1] { filename });
 							}
 							else
 							{
@@ -203,11 +201,10 @@ namespace CS_RemoteTool
 						}
 						else
 						{
-							objParam = filename;
 							objMyBook = objMyBooks.GetType().InvokeMember(
 								"Open",
 								BindingFlags.InvokeMethod,
-								null, objMyBooks, new object[1] { objParam });
+								null, objMyBooks, new object[1] { filename });
 							objMySheets = objMyBook.GetType().InvokeMember(
 								"Worksheets",
 								BindingFlags.GetProperty,
@@ -586,13 +583,13 @@ namespace CS_RemoteTool
 		private string ConvertCellStr(int col_index, int row_index)
 		{
 			// col_index(1:"A" ... 26:"Z")
-			int iCounter = ((int)(col_index - 1)) / 26; // exceed "Z"
+			int iCounter = (col_index - 1) / 26; // exceed "Z"
 			int iCode1 = 0;
 			if (iCounter > 0)
 			{
 				iCode1 = 65 + iCounter - 1; // upper limit 1
 			}
-			int iCode2 = 65 + ((int)(col_index - 1)) % 26; // upper limit 2
+			int iCode2 = 65 + (col_index - 1) % 26; // upper limit 2
 			string str1 = "";
 			if (iCode1 != 0)
 			{
@@ -702,10 +699,9 @@ namespace CS_RemoteTool
 			{
 				try
 				{
-					object objParam = filename;
 					objMyBook.GetType().InvokeMember(
 							"SaveAs", BindingFlags.InvokeMethod,
-							null, objMyBook, new object[1] { objParam });
+							null, objMyBook, new object[1] { filename });
 				}
 				catch
 				{
